@@ -12,7 +12,7 @@ internal static class Log
     /// A null or empty ModRoot falls back to the temp directory.
     /// </summary>
     private static string PathFile =>
-        Path.Combine(string.IsNullOrEmpty(ModRoot) ? Path.GetTempPath() : ModRoot!, "turbo-log.txt");
+        Path.Combine(string.IsNullOrEmpty(ModRoot) ? Path.GetTempPath() : ModRoot, "turbo-log.txt");
 
     public static void Write(string line)
     {

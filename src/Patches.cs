@@ -93,7 +93,7 @@ internal static class Patches
             // Calls the patched method. The prefix returns 64 for Materials, so 48 or more counts
             // as active.
             int loadMat = LogisticsMeta.TruckLoad(LogisticsKind.Materials);
-            Log.Write($"selfcheck TruckLoad(Materials)={loadMat} (ok)".Replace("(ok)", loadMat >= 48 ? "(ok)" : "(patch not active!)"));
+            Log.Write($"selfcheck TruckLoad(Materials)={loadMat} {(loadMat >= 48 ? "(ok)" : "(patch not active!)")}");
         }
         catch (Exception ex)
         {
